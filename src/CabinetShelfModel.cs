@@ -87,10 +87,9 @@ public sealed class CabinetShelfModel : MonoBehaviour
         model.rotation = facing.sqrMagnitude > 0.0001f
             ? Quaternion.LookRotation(facing, Vector3.up) : Quaternion.identity;
 
-        // Compense l'échelle héritée de l'ancien modèle sans déformer bouteilles ni planches.
+        // Undoes the scale inherited from the chest's model so boards and bottles keep their size.
         Vector3 s = model.lossyScale;
-        model.localScale = new Vector3(Mathf.Abs(s.x) > 0.00001f ? 1 / s.x : 1f,
-            Mathf.Abs(s.y) > 0.00001f ? 1 / s.y : 1f, Mathf.Abs(s.z) > 0.00001f ? 1 / s.z : 1f);
+        model.localScale = new Vector3(InverseSize(s.x), InverseSize(s.y), InverseSize(s.z));
         int layer = anchor != null ? anchor.gameObject.layer : gameObject.layer;
         // If the camera cannot see the chosen layer but does render layer 0, layer 0 is used so
         // the shelf still shows.
