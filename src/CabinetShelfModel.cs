@@ -209,8 +209,8 @@ public sealed class CabinetShelfModel : MonoBehaviour
         void Face(Vector3 u, Vector3 v)
         {
             Vector3 n = Vector3.Cross(u, v);
-            vertices.Add(((n - u - v) * 0.5f)); vertices.Add(((n + u - v) * 0.5f));
-            vertices.Add(((n + u + v) * 0.5f)); vertices.Add(((n - u + v) * 0.5f));
+            vertices.Add((n - u - v) * 0.5f); vertices.Add((n + u - v) * 0.5f);
+            vertices.Add((n + u + v) * 0.5f); vertices.Add((n - u + v) * 0.5f);
             for (int i = 0; i < 4; i++) normals.Add(n);
         }
         Face(Vector3.right, Vector3.up); Face(Vector3.left, Vector3.up);
