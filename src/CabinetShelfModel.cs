@@ -315,15 +315,15 @@ public sealed class CabinetShelfModel : MonoBehaviour
     {
         // Encloses the shelf's eight corners in the box's local space, giving an axis-aligned box
         // around the turned shelf.
-        Bounds world = new Bounds(box.transform.InverseTransformPoint(model.TransformPoint(shelfBounds.center)), Vector3.zero);
+        Bounds local = new Bounds(box.transform.InverseTransformPoint(model.TransformPoint(shelfBounds.center)), Vector3.zero);
         for (int corner = 0; corner < 8; corner++)
         {
             Vector3 point = new Vector3((corner & 1) == 0 ? shelfBounds.min.x : shelfBounds.max.x,
                 (corner & 2) == 0 ? shelfBounds.min.y : shelfBounds.max.y,
                 (corner & 4) == 0 ? shelfBounds.min.z : shelfBounds.max.z);
-            world.Encapsulate(box.transform.InverseTransformPoint(model.TransformPoint(point)));
+            local.Encapsulate(box.transform.InverseTransformPoint(model.TransformPoint(point)));
         }
-        box.center = world.center; box.size = world.size;
+        box.center = local.center; box.size = local.size;
     }
 
     private void LateUpdate()
